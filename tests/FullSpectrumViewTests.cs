@@ -79,7 +79,7 @@ namespace SDR_DEV_APP.Tests
         [Fact]
         public void SetTestSinus_BeforeLayout_Draws256PointSineAroundMinus80Db()
         {
-            // No width yet: 256 points, which at width 255 land one a column.
+            // No width yet: 256 points, which at width 255 land one to a column.
             var view = View(0);
             view.SetTestSinus(2);
             view.Width = 255;
