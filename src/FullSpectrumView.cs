@@ -135,7 +135,7 @@ namespace SDR_DEV_APP
             using var gridPen = new Pen(Color.FromArgb(40, 255, 255, 255), 1f);
 
             // Grille horizontale
-            for (int dB = -170; dB <= 10; dB += 20)
+            for (int dB = -170; dB <= REF_LEVEL_DB; dB += 20)
             {
                 // Uses the same dB-to-pixel mapping as the curve so grid lines line up with
                 // plotted levels; the loop runs -170, -150, ... -10, so +10 dB gets no line.
